@@ -1,0 +1,170 @@
+using System;
+using System.Drawing;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+// The program's own form, driven as its window would drive it: keys through KeyDown, the mouse
+// through its mouse handlers.
+public class Paint : BlindPaint {
+    public void Key(Keys key) { OnKeyDown(new KeyEventArgs(key)); }
+
+    public void Drag(params Point[] points) {
+        Press(points);
+        OnMouseUp(At(points[points.Length - 1]));
+    }
+
+    // Presses the button at the first point and moves through all of them, without releasing.
+    public void Press(params Point[] points) {
+        OnMouseDown(At(points[0]));
+        foreach (Point p in points) OnMouseMove(At(p));
+    }
+
+    static MouseEventArgs At(Point p) { return new MouseEventArgs(MouseButtons.Left, 1, p.X, p.Y, 0); }
+}
+
+public class BlindPaintTests : IDisposable {
+    const string Black = "Color [A=255, R=0, G=0, B=0]", White = "Color [A=255, R=255, G=255, B=255]";
+    static readonly Point A = new Point(40, 40), B = new Point(140, 40);
+    readonly StringWriter output = new StringWriter();
+    Paint paint;
+
+    public BlindPaintTests() {
+        File.WriteAllText("settings", "20");
+        File.Delete("played.raw");
+        Console.SetOut(output);
+        paint = new Paint();
+        paint.Show();
+    }
+
+    public void Dispose() { paint.Close(); }
+
+    string[] Said() { return output.ToString().Split(new[] { Environment.NewLine }, StringSplitOptions.None); }
+
+    void AssertSaid(params string[] lines) {
+        foreach (string line in lines) Assert.Contains("Speech: " + line, Said());
+    }
+
+    // Viewing mode prints each pixel it looks at; this is the colour printed for point p.
+    string Look(Point p) {
+        paint.Key(Keys.V);
+        paint.Drag(p);
+        return Said().Last(l => l.StartsWith("Color"));
+    }
+
+    // Answers the next file dialog from a Forms timer: a file name and OK, or Cancel for null.
+    static void Answer(string file) {
+        var timer = new System.Windows.Forms.Timer { Interval = 100 };
+        timer.Tick += delegate {
+            Form dialog = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Modal);
+            if (dialog == null) return;
+            timer.Stop();
+            if (file == null) { ((Button)dialog.CancelButton).PerformClick(); return; }
+            dialog.ActiveControl.Text = Path.GetFullPath(file);
+            ((Button)dialog.AcceptButton).PerformClick();
+        };
+        timer.Start();
+    }
+
+    [Fact]
+    public void StartOpensAWhiteMaximizedBorderlessWindowWithTheSavedWidth() {
+        paint.Close();
+        File.WriteAllText("settings", "35");
+        paint = new Paint();
+        // Without a window manager (Xvfb) the shown window can't be maximized, so this is read
+        // before it is shown.
+        Assert.Equal(FormWindowState.Maximized, paint.WindowState);
+        paint.Show();
+        Assert.Equal(Color.White, paint.BackColor);
+        Assert.Equal(FormBorderStyle.None, paint.FormBorderStyle);
+        paint.Key(Keys.Right);
+        AssertSaid("Welcome", "40 points");
+    }
+
+    [Fact]
+    public void PaintingDrawsAStrokeThatShowsWhileDrawingAndStays() {
+        paint.Press(A, B);
+        using (var shown = new Bitmap(200, 100)) {
+            paint.DrawToBitmap(shown, new Rectangle(0, 0, 200, 100));
+            Assert.Equal(Color.Black.ToArgb(), shown.GetPixel(90, 40).ToArgb());
+        }
+        paint.Drag(B);
+        Assert.Equal(Black, Look(new Point(90, 40)));
+    }
+
+    [Fact]
+    public void LeftAndRightChangeTheWidthByFive() {
+        paint.Key(Keys.Left);
+        AssertSaid("Thinner line", "15 points");
+        paint.Key(Keys.Right);
+        paint.Key(Keys.Right);
+        AssertSaid("25 points");
+    }
+
+    [Fact]
+    public void ClosingRemembersTheWidthForTheNextStart() {
+        paint.Key(Keys.Right);
+        paint.Close();
+        Assert.Equal("25", File.ReadAllText("settings").Trim());
+        paint = new Paint();
+        paint.Key(Keys.Right);
+        AssertSaid("30 points");
+    }
+
+    [Fact]
+    public void ColorModeChoosesThePenColourUntilEscape() {
+        paint.Key(Keys.C);
+        paint.Key(Keys.R);
+        paint.Drag(A, B);
+        Assert.Equal("Color [A=255, R=255, G=0, B=0]", Look(A));
+        paint.Key(Keys.P);
+        paint.Key(Keys.Escape);
+        paint.Key(Keys.G);
+        AssertSaid("Color mode", "Red", "Leaving color mode");
+        Assert.DoesNotContain("Speech: Green", Said());
+    }
+
+    [Fact]
+    public void EraserPaintsWhiteUntilEscape() {
+        paint.Drag(A, B);
+        paint.Key(Keys.E);
+        paint.Drag(A, new Point(90, 40));
+        paint.Key(Keys.Escape);
+        paint.Drag(new Point(40, 100), new Point(140, 100));
+        AssertSaid("Eraser", "Eraser disabled");
+        Assert.Equal(White, Look(new Point(60, 40)));
+        Assert.Equal(Black, Look(new Point(120, 40)));
+        Assert.Equal(Black, Look(new Point(90, 100)));
+    }
+
+    [Fact]
+    public void DeleteAllClearsOnlyWhenConfirmed() {
+        paint.Drag(A, B);
+        paint.Key(Keys.D);
+        paint.Key(Keys.N);
+        AssertSaid("Really delete all? Press Y to confirm.", "Not deleted");
+        Assert.Equal(Black, Look(A));
+        paint.Key(Keys.D);
+        paint.Key(Keys.Y);
+        Assert.Equal(White, Look(A));
+    }
+
+    [Fact]
+    public void SaveWritesThePictureToTheChosenFile() {
+        paint.Drag(A, B);
+        File.Delete("saved.bmp");
+        Answer("saved.bmp");
+        paint.Key(Keys.S);
+        using (var saved = new Bitmap("saved.bmp"))
+            Assert.Equal(Color.Black.ToArgb(), saved.GetPixel(90, 40).ToArgb());
+    }
+
+    [Fact]
+    public void F1SaysAbout() {
+        paint.Key(Keys.F1);
+        AssertSaid("About. Blind Paint 0.5 Copyright by Alex Sample 2009");
+    }
+}
