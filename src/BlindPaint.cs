@@ -96,18 +96,17 @@ public class BlindPaint: Form {
 	    else {
 		int x = e.X;
 		int y = e.Y;
-		// GetPixel throws for coordinates outside the bitmap; the bounds check also skips row 0
-		// and column 0.
-		if (x < ClientSize.Width && x > 0 && y < ClientSize.Height && y > 0) {
+		// GetPixel throws for coordinates outside the bitmap.
+		if (x < ClientSize.Width && x >= 0 && y < ClientSize.Height && y >= 0) {
 		    Color c = picture.GetPixel(x,y);
 		    float alpha = c.A;
 		    float red = c.R;
 		    float green = c.G;
 		    float blue = c.B;
 		    Console.WriteLine(c);
-		    // Any pixel never painted is fully transparent (all four channels 0), so the sound
-		    // fires on strokes and also on the white left by clear, open or the eraser.
-		    if (red != 0 || blue != 0 || green != 0 || alpha != 0) {
+		    // Any pixel never painted is fully transparent (all four channels 0), and white is
+		    // the canvas left by clear, open or the eraser: neither sounds.
+		    if (alpha != 0 && (red != 255 || blue != 255 || green != 255)) {
 			PlaySound("sound1.wav");
 		    }
 		}
