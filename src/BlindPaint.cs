@@ -144,11 +144,10 @@ public class BlindPaint: Form {
 	}
 	if (e.KeyCode == Keys.O) {
 	    speakText("Open file.");
-	    // The canvas is cleared before the dialog, so cancelling still leaves it blank.
-	    deleteAll();
 	    OpenFileDialog f = new OpenFileDialog(); 
 	    f.Filter = "bmp files (*.bmp)|*.bmp|All files (*.*)|*.*";
 	    if (f.ShowDialog() == DialogResult.OK) {
+		deleteAll();
 		Graphics g = Graphics.FromImage(picture);
 		g.DrawImage(new Bitmap(f.FileName), 0, 0);
 	    }

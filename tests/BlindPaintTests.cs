@@ -7,20 +7,19 @@ using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
-// The program's own form, driven as its window would drive it: keys through KeyDown, the mouse
-// through its mouse handlers.
+// The program's own form, driven as its window drives it: keys through KeyDown, and the mouse.
 public class Paint : BlindPaint {
     public void Key(Keys key) { OnKeyDown(new KeyEventArgs(key)); }
 
-    public void Drag(params Point[] points) {
-        Press(points);
-        OnMouseUp(At(points[points.Length - 1]));
-    }
-
-    // Presses the button at the first point and moves through all of them, without releasing.
+    // Presses the button at the first point and moves through all of them; Drag also releases.
     public void Press(params Point[] points) {
         OnMouseDown(At(points[0]));
         foreach (Point p in points) OnMouseMove(At(p));
+    }
+
+    public void Drag(params Point[] points) {
+        Press(points);
+        OnMouseUp(At(points[0]));
     }
 
     static MouseEventArgs At(Point p) { return new MouseEventArgs(MouseButtons.Left, 1, p.X, p.Y, 0); }
@@ -28,7 +27,8 @@ public class Paint : BlindPaint {
 
 public class BlindPaintTests : IDisposable {
     const string Black = "Color [A=255, R=0, G=0, B=0]", White = "Color [A=255, R=255, G=255, B=255]";
-    static readonly Point A = new Point(40, 40), B = new Point(140, 40);
+    static readonly Point A = new Point(0, 40), Mid = new Point(70, 40), B = new Point(140, 40);
+    static readonly Point C = new Point(40, 100), D = new Point(140, 100);
     readonly StringWriter output = new StringWriter();
     Paint paint;
 
@@ -48,23 +48,27 @@ public class BlindPaintTests : IDisposable {
         foreach (string line in lines) Assert.Contains("Speech: " + line, Said());
     }
 
-    // Viewing mode prints each pixel it looks at; this is the colour printed for point p.
+    // Viewing mode prints each pixel it looks at: the colour printed at p.
     string Look(Point p) {
         paint.Key(Keys.V);
         paint.Drag(p);
         return Said().Last(l => l.StartsWith("Color"));
     }
 
-    // Answers the next file dialog from a Forms timer: a file name and OK, or Cancel for null.
+    // The sound card stand-in writes played.raw once a sound starts.
+    static bool Sounded() { return File.Exists("played.raw"); }
+
+    // Answers the next file dialog from a Forms timer: the file and OK, or Cancel for null. Test
+    // pictures are not named .bmp: Mono's dialog makes thumbnails of those on a thread that can
+    // deadlock its closing.
     static void Answer(string file) {
         var timer = new System.Windows.Forms.Timer { Interval = 100 };
         timer.Tick += delegate {
             Form dialog = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Modal);
             if (dialog == null) return;
             timer.Stop();
-            if (file == null) { ((Button)dialog.CancelButton).PerformClick(); return; }
-            dialog.ActiveControl.Text = Path.GetFullPath(file);
-            ((Button)dialog.AcceptButton).PerformClick();
+            if (file != null) dialog.ActiveControl.Text = Path.GetFullPath(file);
+            ((Button)(file != null ? dialog.AcceptButton : dialog.CancelButton)).PerformClick();
         };
         timer.Start();
     }
@@ -74,8 +78,7 @@ public class BlindPaintTests : IDisposable {
         paint.Close();
         File.WriteAllText("settings", "35");
         paint = new Paint();
-        // Without a window manager (Xvfb) the shown window can't be maximized, so this is read
-        // before it is shown.
+        // Xvfb has no window manager to maximize a shown window, so this is read before.
         Assert.Equal(FormWindowState.Maximized, paint.WindowState);
         paint.Show();
         Assert.Equal(Color.White, paint.BackColor);
@@ -89,10 +92,33 @@ public class BlindPaintTests : IDisposable {
         paint.Press(A, B);
         using (var shown = new Bitmap(200, 100)) {
             paint.DrawToBitmap(shown, new Rectangle(0, 0, 200, 100));
-            Assert.Equal(Color.Black.ToArgb(), shown.GetPixel(90, 40).ToArgb());
+            Assert.Equal(Color.Black.ToArgb(), shown.GetPixel(Mid.X, Mid.Y).ToArgb());
         }
         paint.Drag(B);
-        Assert.Equal(Black, Look(new Point(90, 40)));
+        Assert.Equal(Black, Look(Mid));
+    }
+
+    [Fact]
+    public void ViewingSoundsOverPaintOnly() {
+        paint.Drag(A, B);
+        Assert.Equal("Color [A=0, R=0, G=0, B=0]", Look(C));
+        Assert.False(Sounded());
+        Assert.Equal(Black, Look(A));
+        Assert.True(Sounded());
+        AssertSaid("Viewing mode");
+    }
+
+    [Fact]
+    public void ViewingIsSilentWhereEraserOrDeleteAllLeftWhite() {
+        paint.Drag(A, B);
+        paint.Key(Keys.E);
+        paint.Drag(A, B);
+        Look(Mid);
+        paint.Key(Keys.P);
+        paint.Key(Keys.D);
+        paint.Key(Keys.Y);
+        Look(C);
+        Assert.False(Sounded());
     }
 
     [Fact]
@@ -119,7 +145,7 @@ public class BlindPaintTests : IDisposable {
         paint.Key(Keys.C);
         paint.Key(Keys.R);
         paint.Drag(A, B);
-        Assert.Equal("Color [A=255, R=255, G=0, B=0]", Look(A));
+        Assert.Equal("Color [A=255, R=255, G=0, B=0]", Look(Mid));
         paint.Key(Keys.P);
         paint.Key(Keys.Escape);
         paint.Key(Keys.G);
@@ -131,13 +157,12 @@ public class BlindPaintTests : IDisposable {
     public void EraserPaintsWhiteUntilEscape() {
         paint.Drag(A, B);
         paint.Key(Keys.E);
-        paint.Drag(A, new Point(90, 40));
+        paint.Drag(A, B);
         paint.Key(Keys.Escape);
-        paint.Drag(new Point(40, 100), new Point(140, 100));
+        paint.Drag(C, D);
         AssertSaid("Eraser", "Eraser disabled");
-        Assert.Equal(White, Look(new Point(60, 40)));
-        Assert.Equal(Black, Look(new Point(120, 40)));
-        Assert.Equal(Black, Look(new Point(90, 100)));
+        Assert.Equal(White, Look(Mid));
+        Assert.Equal(Black, Look(C));
     }
 
     [Fact]
@@ -146,20 +171,42 @@ public class BlindPaintTests : IDisposable {
         paint.Key(Keys.D);
         paint.Key(Keys.N);
         AssertSaid("Really delete all? Press Y to confirm.", "Not deleted");
-        Assert.Equal(Black, Look(A));
+        Assert.Equal(Black, Look(Mid));
         paint.Key(Keys.D);
         paint.Key(Keys.Y);
-        Assert.Equal(White, Look(A));
+        Assert.Equal(White, Look(Mid));
     }
 
     [Fact]
     public void SaveWritesThePictureToTheChosenFile() {
         paint.Drag(A, B);
-        File.Delete("saved.bmp");
-        Answer("saved.bmp");
+        File.Delete("saved.pic");
+        Answer("saved.pic");
         paint.Key(Keys.S);
-        using (var saved = new Bitmap("saved.bmp"))
-            Assert.Equal(Color.Black.ToArgb(), saved.GetPixel(90, 40).ToArgb());
+        using (var saved = new Bitmap("saved.pic"))
+            Assert.Equal(Color.Black.ToArgb(), saved.GetPixel(Mid.X, Mid.Y).ToArgb());
+    }
+
+    [Fact]
+    public void OpenReplacesTheCanvasWithTheChosenPicture() {
+        paint.Drag(A, B);
+        File.Delete("picture.pic");
+        Answer("picture.pic");
+        paint.Key(Keys.S);
+        paint.Drag(C, D);
+        Answer("picture.pic");
+        paint.Key(Keys.O);
+        AssertSaid("Open file.");
+        Assert.Equal(Black, Look(Mid));
+        Assert.Equal(White, Look(C));
+    }
+
+    [Fact]
+    public void CancellingOpenKeepsTheCanvas() {
+        paint.Drag(A, B);
+        Answer(null);
+        paint.Key(Keys.O);
+        Assert.Equal(Black, Look(Mid));
     }
 
     [Fact]
