@@ -73,6 +73,13 @@ public class BlindPaintTests : IDisposable {
         timer.Start();
     }
 
+    // S, answered with a new file: an existing one would ask before overwriting.
+    void Save(string file) {
+        File.Delete(file);
+        Answer(file);
+        paint.Key(Keys.S);
+    }
+
     [Fact]
     public void StartOpensAWhiteMaximizedBorderlessWindowWithTheSavedWidth() {
         paint.Close();
@@ -180,9 +187,7 @@ public class BlindPaintTests : IDisposable {
     [Fact]
     public void SaveWritesThePictureToTheChosenFile() {
         paint.Drag(A, B);
-        File.Delete("saved.pic");
-        Answer("saved.pic");
-        paint.Key(Keys.S);
+        Save("saved.pic");
         using (var saved = new Bitmap("saved.pic"))
             Assert.Equal(Color.Black.ToArgb(), saved.GetPixel(Mid.X, Mid.Y).ToArgb());
     }
@@ -190,9 +195,7 @@ public class BlindPaintTests : IDisposable {
     [Fact]
     public void OpenReplacesTheCanvasWithTheChosenPicture() {
         paint.Drag(A, B);
-        File.Delete("picture.pic");
-        Answer("picture.pic");
-        paint.Key(Keys.S);
+        Save("picture.pic");
         paint.Drag(C, D);
         Answer("picture.pic");
         paint.Key(Keys.O);
