@@ -23,8 +23,8 @@ public class BlindPaint: Form {
         FormBorderStyle = FormBorderStyle.None;
         TopMost = true;
         DoubleBuffered = true;
-        // Reads the width saved on the last close; the "settings" file must exist and hold an
-        // integer, or startup throws.
+        // Reads the width saved on the last close; without a "settings" file that holds an integer
+        // the pen keeps its width of 20.
         pen.Width = getLineThickness();
         // Sized to the primary screen, matching the maximized borderless window.
         picture = new Bitmap(Screen.PrimaryScreen.Bounds.Width, Screen.PrimaryScreen.Bounds.Height);
@@ -38,8 +38,10 @@ public class BlindPaint: Form {
     }
     
     private int getLineThickness() {
+	int i;
+	if (!File.Exists("settings")) return (int)pen.Width;
 	StreamReader f = new StreamReader("settings");
-	int i = Convert.ToInt32(f.ReadLine());
+	if (!int.TryParse(f.ReadLine(), out i)) i = (int)pen.Width;
 	f.Close();
 
 	return i;
@@ -71,6 +73,7 @@ public class BlindPaint: Form {
 	    }
 	    g.DrawLines(pen, p);    
 	}
+	g.Dispose();
 	points.Clear();
     }
 
@@ -130,6 +133,7 @@ public class BlindPaint: Form {
     private void deleteAll() {
 	Graphics g = Graphics.FromImage(picture);
 	g.FillRectangle(Brushes.White, 0, 0, Screen.PrimaryScreen.Bounds.Width, Screen.PrimaryScreen.Bounds.Height);
+	g.Dispose();
 	Refresh();
     }
 
@@ -147,9 +151,13 @@ public class BlindPaint: Form {
 	    OpenFileDialog f = new OpenFileDialog(); 
 	    f.Filter = "bmp files (*.bmp)|*.bmp|All files (*.*)|*.*";
 	    if (f.ShowDialog() == DialogResult.OK) {
+		// Loaded before the canvas is cleared: a file that holds no picture throws here.
+		Bitmap b = new Bitmap(f.FileName);
 		deleteAll();
 		Graphics g = Graphics.FromImage(picture);
-		g.DrawImage(new Bitmap(f.FileName), 0, 0);
+		g.DrawImage(b, 0, 0);
+		b.Dispose();
+		g.Dispose();
 	    }
 	    Refresh();
 	}
@@ -171,8 +179,8 @@ public class BlindPaint: Form {
 	// Thinner
 	if (e.KeyCode == Keys.Left) {
 	    speakText("Thinner line");
-	    // Nothing bounds the width here; it can go down to zero or below.
-	    pen.Width -= 5f;
+	    // The width stops at 5, the thinnest of the steps from 20.
+	    if (pen.Width > 5f) pen.Width -= 5f;
 	    speakText(pen.Width + " points");
 	}
 

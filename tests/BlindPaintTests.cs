@@ -92,6 +92,12 @@ public class BlindPaintTests : IDisposable {
         Assert.Equal(FormBorderStyle.None, paint.FormBorderStyle);
         paint.Key(Keys.Right);
         AssertSaid("Welcome", "40 points");
+        // Without a settings file, or with one that holds no integer, the pen keeps 20.
+        File.Delete("settings");
+        new Paint().Key(Keys.Right);
+        File.WriteAllText("settings", "wide");
+        new Paint().Key(Keys.Left);
+        AssertSaid("25 points", "15 points");
     }
 
     [Fact]
@@ -205,10 +211,14 @@ public class BlindPaintTests : IDisposable {
     }
 
     [Fact]
-    public void CancellingOpenKeepsTheCanvas() {
+    public void OpenKeepsTheCanvasWhenCancelledOrTheFileHoldsNoPicture() {
         paint.Drag(A, B);
         Answer(null);
         paint.Key(Keys.O);
+        Assert.Equal(Black, Look(Mid));
+        File.WriteAllText("note.pic", "no picture");
+        Answer("note.pic");
+        Assert.ThrowsAny<Exception>(() => paint.Key(Keys.O));
         Assert.Equal(Black, Look(Mid));
     }
 
