@@ -102,14 +102,10 @@ public class BlindPaint: Form {
 		// GetPixel throws for coordinates outside the bitmap.
 		if (x < ClientSize.Width && x >= 0 && y < ClientSize.Height && y >= 0) {
 		    Color c = picture.GetPixel(x,y);
-		    float alpha = c.A;
-		    float red = c.R;
-		    float green = c.G;
-		    float blue = c.B;
 		    Console.WriteLine(c);
 		    // Any pixel never painted is fully transparent (all four channels 0), and white is
 		    // the canvas left by clear, open or the eraser: neither sounds.
-		    if (alpha != 0 && (red != 255 || blue != 255 || green != 255)) {
+		    if (c.A != 0 && (c.R != 255 || c.B != 255 || c.G != 255)) {
 			PlaySound("sound1.wav");
 		    }
 		}
